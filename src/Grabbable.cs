@@ -578,6 +578,8 @@ namespace VRHands
                 poses.PresetPoses.ForEach(p => {
                     GrabbablePose grabbablePose= gameObject.AddComponent<GrabbablePose>();
                     grabbablePose.HandSkeletonPose = p.Pose;
+                    grabbablePose.SupportMode = p.SupportMode;
+                    grabbablePose.IsFollowVRRotationEnabled = !p.DisableFollowVRRotation;
                 });
             }
         }

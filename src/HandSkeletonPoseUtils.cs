@@ -112,14 +112,15 @@ namespace VRHands
 
         public static void RestoreChildrenPoseByData(Transform obj,ref int i, PoseData pose)
         {
-            i++;
-            obj.localPosition = pose.posePositions[i];
-            obj.localRotation = pose.poseRotations[i];
+            // An ignored node has no entry, as in StoreChildrenPose, but its children still do.
+            if (!obj.GetComponent<GrabbablePoseIgnore>())
+            {
+                i++;
+                obj.localPosition = pose.posePositions[i];
+                obj.localRotation = pose.poseRotations[i];
+            }
             for (int j = 0; j < obj.childCount; j++)
             {
-                // An ignored child is skipped together with its whole subtree.
-                if(obj.GetChild(j).GetComponent<GrabbablePoseIgnore>())
-                    continue;
                 RestoreChildrenPoseByData(obj.GetChild(j),ref i, pose);
             }
         }
