@@ -140,7 +140,7 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component
         {
-            var c = (T)Activator.CreateInstance(typeof(T), true);
+            var c = Engine.WithSerializedFields((T)Activator.CreateInstance(typeof(T), true));
             c.Attach(this);
             if (activeInHierarchy)
             {
@@ -190,7 +190,7 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
+        public static T CreateInstance<T>() where T : ScriptableObject, new() => Engine.WithSerializedFields(new T());
     }
 
     public class Transform : Component, IEnumerable
@@ -393,6 +393,23 @@ namespace UnityEngine
             {
                 t.gameObject.components.ToList().ForEach(Awake);
             }
+        }
+
+        /// <summary>
+        /// As the engine's serializer does, a new component or asset gets an empty instance in each
+        /// of its null public fields of a serializable class.
+        /// </summary>
+        internal static T WithSerializedFields<T>(T obj) where T : Object
+        {
+            foreach (var f in obj.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                var type = f.FieldType;
+                if (f.GetValue(obj) == null && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    f.SetValue(obj, Activator.CreateInstance(type));
+                }
+            }
+            return obj;
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)

@@ -189,6 +189,7 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
 
+    [Serializable]
     public class UnityEvent
     {
         private readonly List<UnityAction> listeners = new List<UnityAction>();

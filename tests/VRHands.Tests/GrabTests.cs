@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Events;
 using VRHands.Example;
 using Xunit;
 
@@ -13,8 +12,6 @@ namespace VRHands.Tests
         {
             box.beControlledMode = BeControlledMode.ByHand;
             var events = "";
-            box.OnGrabbed = new UnityEvent();
-            box.OnReleased = new UnityEvent();
             box.OnGrabbed.AddListener(() => events += "grabbed ");
             box.OnReleased.AddListener(() => events += "released");
             var body = box.GetComponent<Rigidbody>();
@@ -68,7 +65,6 @@ namespace VRHands.Tests
             var leftHand = DemoScene.BuildHand(true, leftController);
             Frames(1);
             var released = 0;
-            box.OnReleased = new UnityEngine.Events.UnityEvent();
             box.OnReleased.AddListener(() => released++);
             leftController.position = new Vector3(0, 0.2f, -0.05f);
 
