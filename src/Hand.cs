@@ -85,14 +85,15 @@ namespace VRHands
 
         private void Update()
         {
+            if (holdingObj && holdingObj.beControlledMode == BeControlledMode.BySelf)
+            {
+                HoldBySelf();
+            }
+            // a hand that let go in HoldBySelf returns to the controller at once
             if (!holdingObj || holdingObj.beControlledMode == BeControlledMode.ByHand)
             {
                 transform.position = followPos;
                 transform.rotation = followRot;
-            }
-            else
-            {
-                HoldBySelf();
             }
             track.Enqueue((transform.position, Time.time));
             if (track.Count > 5)
@@ -139,8 +140,6 @@ namespace VRHands
             if (Vector3.Distance(transform.position, followPos) > maxFollowDistance && holdingObj.releaseOnTeleport)
             {
                 Release();
-                transform.position = followPos;
-                transform.rotation = followRot;
             }
         }
 
