@@ -257,8 +257,8 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; } = 0.02f;
-        public static float fixedDeltaTime { get; internal set; } = 0.02f;
+        public static float deltaTime { get; } = 0.02f;
+        public static float fixedDeltaTime { get; } = 0.02f;
     }
 
     public class WaitForSeconds
