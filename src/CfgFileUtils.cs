@@ -24,9 +24,8 @@ namespace VRHands
             var posesConfig = JsonUtils.FromJsonString<GrabbablePosesConfig>(fileContents);
             posesConfig.PresetPoses.ForEach(p =>
             {
-                // Replace swaps every match of the name in the path, so a folder with the same
-                // name as the file is rewritten too.
-                string jsonPath = cfgFilePath.Replace(cfgFileName, p.PresetPoseFile);
+                // The pose file sits beside the config file and takes its extension.
+                string jsonPath = Path.Combine(Path.GetDirectoryName(cfgFilePath), p.PresetPoseFile + Path.GetExtension(cfgFilePath));
                 var jsonText = FileUtils.ReadFromFile(jsonPath);
                 var pose = JsonUtils.FromJsonString<HandSkeletonPose>(jsonText);
                 p.Pose = pose;

@@ -31,7 +31,7 @@ namespace VRHands
         {
             try
             {
-                var sw = new StreamWriter(filePath, false, Encoding.UTF8);
+                using var sw = new StreamWriter(filePath, false, Encoding.UTF8);
                 sw.Write(content);
                 sw.Close();
                 sw.Dispose();

@@ -315,14 +315,14 @@ namespace VRHands
         }
 
         /// <summary>
-        /// Must not be given null: the lost event is sent to the old target, then the aimed event
-        /// is read from the new one.
+        /// The lost event is sent to the old target, then the aimed event to the new one; given
+        /// null, it clears the target.
         /// </summary>
         private void SwitchCurrentTarget(Grabbable grabbable)
         {
             if (CurrentAimTarget != null && CurrentAimTarget.BeAimedBehaviours != null)
                 CurrentAimTarget.BeAimedBehaviours.ForEach(b => b.OnLostAimed());
-            if (grabbable.BeAimedBehaviours != null)
+            if (grabbable != null && grabbable.BeAimedBehaviours != null)
                 grabbable.BeAimedBehaviours.ForEach(b => b.OnBeAimed());
             CurrentAimTarget = grabbable;
         }

@@ -136,7 +136,7 @@ namespace VRHands
             });
 
             preciseMeshObj.transform.localRotation = holdingObj.transform.rotation;
-            preciseMeshObj.transform.localScale = holdingObj.transform.localScale;
+            preciseMeshObj.transform.localScale = holdingObj.transform.lossyScale;
 
             hand.handPoseGenerator.ResetHand();
             // Positions are rotated object-local offsets, scaled back to world size, so they place
@@ -166,13 +166,13 @@ namespace VRHands
             }
             else
             {
-                // For the left hand the X half extent is negated so the cast box lies on that
-                // side.
+                // A left hand may be mirrored by a negative X scale; the cast box still takes a
+                // positive X half extent.
                 Vector3 halfExtents = Vector3.Scale(palmBoxCollider.transform.lossyScale, palmBoxCollider.size) / 2;
                 if (hand.left)
                 {
                     //左手边BoxCast一侧
-                    halfExtents = Vector3.Scale(halfExtents, new Vector3(-1, 1, 1));
+                    halfExtents.x = Mathf.Abs(halfExtents.x);
                 }
                 // 80 steps of 1/60: each step either moves up to 2/60 m toward the grab point or,
                 // on a box-cast hit within 0.2 m, snaps forward by the hit distance and stops.

@@ -16,7 +16,7 @@ namespace VRHands
         {
             try
             {
-                StreamWriter sw = new StreamWriter(m_FilePath, false, m_Encoding);
+                using StreamWriter sw = new StreamWriter(m_FilePath, false, m_Encoding);
                 sw.Write(json);
                 sw.Close();
                 sw.Dispose();

@@ -69,9 +69,8 @@ namespace VRHands
             if (!succ)
             {
                 Debug.LogWarning("No deseried pose generated!!");
-                // On failure this puts the root, not the palm, at grabPoint, unlike HandPoseMgr,
-                // which adds palmOffset.
-                transform.position = grabPoint;
+                // On failure the palm is put at grabPoint, as in HandPoseMgr.
+                transform.position = grabPoint + palmOffset;
             }
             foreach (var finger in this.fingers)
             {

@@ -38,9 +38,8 @@ namespace VRHands
             this.lineLength = reachDistance;
             this.Init();
 
-            // ShowLineInPlayMode defaults to false here, so lines and hitLine stay null unless it
-            // is set before construction; setting it later makes ShowLineCluster index a null
-            // list.
+            // ShowLineInPlayMode defaults to false here; when it is set later, ShowLineCluster
+            // makes the lines and hitLine on its first call.
             if (this.ShowLineInPlayMode && Application.isPlaying)
             {
                 this.InitDebugLine();
@@ -250,6 +249,10 @@ namespace VRHands
 
         public void ShowLineCluster()
         {
+            if (this.ShowLineInPlayMode && Application.isPlaying && this.lines == null)
+            {
+                this.InitDebugLine();
+            }
             for (int i = 0; i < this.raysDirection.Count; i++)
             {
                 var dir = this.raysDirection[i];
@@ -273,7 +276,7 @@ namespace VRHands
         {
             for (int i = 0; i < this.raysDirection.Count; i++)
             {
-                if (this.ShowLineInPlayMode)
+                if (this.ShowLineInPlayMode && this.lines != null)
                 {
                     lines[i].SetPosition(0, Vector3.zero);
                     lines[i].SetPosition(1, Vector3.zero);

@@ -25,6 +25,18 @@ namespace VRHands.Tests
             MoveController(new Vector3(0, 0.6f, -0.05f));
             Assert.Null(hand.AimMgr.CurrentAimTarget);
             Assert.Equal("aimed lost", listener.log);
+
+            // an aim without an object clears the target
+            MoveController(new Vector3(0, 0.35f, -0.05f));
+            hand.AimMgr.CaptureTarget(new AimInfo());
+            Assert.Null(hand.AimMgr.CurrentAimTarget);
+            Assert.Equal("aimed lostaimed lost", listener.log);
+
+            // lines shown after the raycaster is made are drawn from its first query
+            var caster = new SphereRaycaster(hand.palmTransform, Vector3.zero, 0.3f, false);
+            caster.ShowLineInPlayMode = true;
+            Assert.NotEmpty(caster.GetAllHitInfo(LayerManager.GetAllSupportLayerMask()));
+            Assert.Equal(101, caster.debugLineParent.transform.childCount);
         }
 
         Grabbable Box(string name, Vector3 position, float size, bool limited = false)

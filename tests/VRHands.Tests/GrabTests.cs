@@ -56,6 +56,13 @@ namespace VRHands.Tests
 
             hand.Release();
             Assert.True(hand.fingers[1].transform.GetChild(0).localRotation == Quaternion.identity);
+
+            // under a scaled parent the copy takes the box's world size
+            var parent = new GameObject("Scaled").transform;
+            parent.localScale = Vector3.one * 2;
+            box.transform.SetParent(parent);
+            GrabBox();
+            Assert.Equal(0.11f, hand.palmTransform.position.y, 3);
         }
 
         [Fact]

@@ -85,15 +85,20 @@ namespace VRHands.Tests
             ignored.gameObject.AddComponent<GrabbablePoseIgnore>();
             otherIgnored.gameObject.AddComponent<GrabbablePoseIgnore>();
             otherIgnored.localPosition = new Vector3(0, 0, 0.5f);
+            // a finger's root with the marker is skipped too
+            var root = hand.fingers[2].transform;
+            root.gameObject.AddComponent<GrabbablePoseIgnore>();
+            other.fingers[2].gameObject.AddComponent<GrabbablePoseIgnore>();
             var pose = CurledPose(40);
 
             HandSkeletonPoseUtils.RestoreHandPoseByData(other, pose);
-            Assert.Equal(19, pose.RightHandPoseData.posePositions.Count);
+            Assert.Equal(18, pose.RightHandPoseData.posePositions.Count);
             Near(new Vector3(0, 0, 0.5f), otherIgnored.localPosition);
             Assert.True(otherIgnored.localRotation == Quaternion.identity);
-            // apart from the ignored bone, every bone matches: its children and the fingers after it too
+            // apart from the ignored bones, every bone matches: its children and the fingers after it too
             ignored.localPosition = otherIgnored.localPosition;
             ignored.localRotation = otherIgnored.localRotation;
+            root.localRotation = Quaternion.identity;
             SameBones(hand, other);
         }
 
@@ -128,7 +133,8 @@ namespace VRHands.Tests
         [Fact]
         public void LoadCfgAddsAGrabbablePosePerPresetEntryWithItsPoseFile()
         {
-            var mug = DemoScene.BuildBox("Mug" + Guid.NewGuid().ToString("N"), Vector3.right, 0.1f);
+            // the folder's name holds the config file's name, which stays as it is
+            var mug = DemoScene.BuildBox("PosesConfig" + Guid.NewGuid().ToString("N"), Vector3.right, 0.1f);
             var folder = Directory.CreateDirectory(CfgFolder(mug.name)).FullName;
             try
             {
