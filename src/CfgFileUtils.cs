@@ -19,7 +19,6 @@ namespace VRHands
             {
                 return null; //config doesn't exist
             }
-            string cfgFileName = Path.GetFileNameWithoutExtension(cfgFilePath);
             string fileContents = FileUtils.ReadFromFile(cfgFilePath);
             var posesConfig = JsonUtils.FromJsonString<GrabbablePosesConfig>(fileContents);
             posesConfig.PresetPoses.ForEach(p =>
