@@ -39,7 +39,6 @@ namespace VRHands
             {
                 return null; //config doesn't exist
             }
-            string cfgFileName = Path.GetFileNameWithoutExtension(mapperPath);
             string fileContents = FileUtils.ReadFromFile(mapperPath);
             var mapper = JsonUtils.FromJsonString<SubPartMapper>(fileContents);
             return mapper;

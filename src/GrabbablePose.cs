@@ -15,8 +15,6 @@ namespace VRHands
 
         private void Start()
         {
-            Grabbable grabbable = GetComponent<Grabbable>();
-
             if (this.HandSkeletonPose != null) {
                 // The alias falls back to the pose asset's name, overriding any value set in the
                 // inspector.

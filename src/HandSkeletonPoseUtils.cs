@@ -23,7 +23,6 @@ namespace VRHands
                 // reparenting keeps the world pose, so the local values are the offset relative to
                 // refObj.
                 var tmpHand2 = Object.Instantiate(hand, hand.transform.position, hand.transform.rotation);
-                var tmpOldParent = tmpHand2.transform.parent;
                 tmpHand2.transform.parent = refObj;
                 pose.handOffset = tmpHand2.transform.localPosition;
                 pose.rotationOffset = tmpHand2.transform.localRotation;
