@@ -407,8 +407,7 @@ namespace VRHands
             // Walks backward because RemoveHeldbyHand removes from the list.
             for (int i=heldBy.Count-1;i>=0;i--)
             {
-                var t_hand = heldBy[i];
-                RemoveHeldbyHand(t_hand);
+                RemoveHeldbyHand(heldBy[i]);
             }
         }
 

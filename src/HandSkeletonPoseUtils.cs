@@ -64,10 +64,8 @@ namespace VRHands
             // A node with GrabbablePoseIgnore is skipped, but its children are still visited.
             if (!obj.gameObject.GetComponent<GrabbablePoseIgnore>())
             {
-                var tmpP=obj.localPosition;
-                var tmpR = obj.localRotation;
-                posePositionsList.Add(tmpP);
-                poseRotationsList.Add(tmpR);
+                posePositionsList.Add(obj.localPosition);
+                poseRotationsList.Add(obj.localRotation);
             }
             for (int i = 0; i < obj.childCount; i++)
             {

@@ -15,7 +15,7 @@ namespace VRHands
             // Auto writes $type only where runtime and declared types differ. The Unity converters
             // write plain components, reference loops are skipped instead of throwing, and the
             // resolver drops hideFlags.
-            JsonSerializerSettings setting = new JsonSerializerSettings()
+            DefaultSettings = new JsonSerializerSettings()
             {
                 TypeNameHandling = TypeNameHandling.Auto,
                 Converters = new System.Collections.Generic.List<JsonConverter>()
@@ -27,7 +27,6 @@ namespace VRHands
                 ReferenceLoopHandling=ReferenceLoopHandling.Ignore,
                 ContractResolver = ShouldSerializeContractResolver.Instance
             };
-            DefaultSettings = setting;
         }
 
         public static string ToJsonString<T>(T t, JsonSerializerSettings setting = null)

@@ -35,14 +35,12 @@ namespace VRHands
         public static int GetMainSupportLayerMask()
         {
             // Always reads the current DefaultObj name, so it follows SetGrabbableObjDefaultLayer.
-            int MaskMain = LayerMask.GetMask(DefaultObj);
-            return MaskMain;
+            return LayerMask.GetMask(DefaultObj);
         }
 
         public static int GetAllSupportLayerMask()
         {
-            int AllLayerMask = AllGrabbableObjLayerMask;
-            return AllLayerMask;
+            return AllGrabbableObjLayerMask;
         }
 
         /// <summary>
@@ -59,9 +57,8 @@ namespace VRHands
             DefaultObjLayer = LayerMask.NameToLayer(DefaultObj);
 
             // GetMask ignores names with no layer, so unknown names simply add no bits.
-            int AllLayersMask = LayerMask.GetMask(layerNames);
-            AllGrabbableObjLayerMask = AllLayersMask;
-            return AllLayersMask;
+            AllGrabbableObjLayerMask = LayerMask.GetMask(layerNames);
+            return AllGrabbableObjLayerMask;
         }
 
         /// <summary>
