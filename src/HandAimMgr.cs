@@ -128,18 +128,18 @@ namespace VRHands
             if(go.GetComponent<GrabbableChild>())
             {
                 hasChild = true;
-                var handChildren = go.GetComponents<GrabbableChild>();
-                if(handChildren.Length == 1)
+                var grabbableChildren = go.GetComponents<GrabbableChild>();
+                if(grabbableChildren.Length == 1)
                 {
-                    firstPriorityChild = handChildren[0];
+                    firstPriorityChild = grabbableChildren[0];
                 }
                 else
                 {
-                    var handChildrenList = handChildren.ToList();
+                    var grabbableChildrenList = grabbableChildren.ToList();
                     // Sorts ascending by depth, so the lowest depth wins; equal depths give no
                     // guaranteed order.
-                    handChildrenList.Sort((x,y)=> x.depth.CompareTo(y.depth));
-                    firstPriorityChild = handChildrenList.FirstOrDefault();
+                    grabbableChildrenList.Sort((x,y)=> x.depth.CompareTo(y.depth));
+                    firstPriorityChild = grabbableChildrenList.FirstOrDefault();
                 }
             }
             return hasChild;
@@ -154,13 +154,13 @@ namespace VRHands
         public static bool HasOverlapGrabbableObject(Collider collider, out Grabbable obj)
         {
             bool hasOverlap = false;
-            var handObj = collider.gameObject.GetComponent<Grabbable>();
+            var grabbable = collider.gameObject.GetComponent<Grabbable>();
             // Falls back to a GrabbableChild link when the collider has no Grabbable of its own.
-            if(handObj == null) // according for ignored obj
-                handObj = GetFirstPriorityGrabbable(collider.gameObject);
+            if(grabbable == null) // according for ignored obj
+                grabbable = GetFirstPriorityGrabbable(collider.gameObject);
 
-            hasOverlap = handObj != null;
-            obj = handObj;
+            hasOverlap = grabbable != null;
+            obj = grabbable;
             return hasOverlap;
         }
 
